@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace EvdaTia
+{
+    public class DetectionScript
+    {
+        public DetectionScript()
+        {
+
+        }
+    }
+}
