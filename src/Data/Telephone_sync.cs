@@ -98,7 +98,7 @@ namespace EvdaTia
                     {
                         if (Read[i].SelectSingleNode("contact_id").InnerText == contact_id)
                         {
-                            del = true;
+                            del = del || Read[i].Attributes[0].InnerText == "add_contact";
                             doc.SelectSingleNode("/syncer").RemoveChild(Read[i]);
                         }
                     }
@@ -456,7 +456,7 @@ namespace EvdaTia
                     {
                         if (Read.SelectSingleNode("contact_grid").InnerText == contact_grid)
                         {
-                            del = false;
+                            del = del && Read.Attributes[0].InnerText != "add_group";
                             Read.ParentNode.RemoveChild(Read);
                         }
                     }
@@ -628,7 +628,7 @@ namespace EvdaTia
                     {
                         if (Read.SelectSingleNode("fixed_id").InnerText == fixed_id)
                         {
-                            del = false;
+                            del = del && Read.Attributes[0].InnerText != "add_fixed";
                             Read.ParentNode.RemoveChild(Read);
                         }
                     }

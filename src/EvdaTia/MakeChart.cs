@@ -50,7 +50,7 @@ namespace EvdaTia
                             int received = 0;
                             int send = 0;
 
-                            double.TryParse(months[i].ChildNodes[0].InnerText.Replace(".",","), out credits);
+                            double.TryParse(months[i].ChildNodes[0].InnerText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out credits);
                             int.TryParse(months[i].ChildNodes[1].InnerText, out received);
                             int.TryParse(months[i].ChildNodes[2].InnerText, out send);
 

@@ -883,7 +883,7 @@ namespace EvdaTia
         /// <summary>
         /// Get the numbers if valid.
         /// </summary>
-        private string GetNumbers(string numberSend)
+        internal static string GetNumbers(string numberSend)
         {
             try
             {

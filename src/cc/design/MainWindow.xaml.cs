@@ -280,6 +280,7 @@ namespace EvdaTia
 
         public void ShowIcon(Boolean showZero, Boolean notify)
         {
+            Settings.UnReadSms = CountUnreadSms(false);
             int unread = Settings.UnReadSms;
 
             try
