@@ -17,7 +17,7 @@ namespace EvdaTia
                 location = location + " ---------> " + new System.Diagnostics.StackTrace(ex).ToString();
             }
 
-            new Report("conv", Settings.Version, Settings.Login, location, ex, Settings.Proxy);
+            if (Settings.BugReport) new Report("conv", Settings.Version, Settings.Login, location, ex, Settings.Proxy);
         }
 
         public static void Send()
