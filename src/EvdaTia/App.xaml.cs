@@ -77,7 +77,6 @@ namespace EvdaTia
             if (brisanexMap != null)
             {
                 brisanexMap.Close();
-                brisanexMap = null;
             }
             mw.Close();
             ShowLogin(Settings.IsSaved);

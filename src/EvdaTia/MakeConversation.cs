@@ -45,35 +45,29 @@ namespace EvdaTia
             return App.mt;
         }
 
-        private static string Read(XmlNode node, string name)
-        {
-            XmlNode child = node.SelectSingleNode(name);
-            return child == null ? "" : child.InnerText;
-        }
-
         private void Bind()
         {
             foreach (XmlNode sms in doc.GetElementsByTagName("conversation"))
             {
                 conversations.Add(new Conversation
                 {
-                    Msgid = Read(sms, "msgid"),
-                    Readen = Read(sms, "readen"),
-                    Replied = Read(sms, "replied"),
-                    Number = Read(sms, "number"),
-                    Timestamp = Read(sms, "timestamp"),
-                    DateTime = Read(sms, "datetime"),
-                    Timestamp_color = Read(sms, "readen") == "0" ? "Red" : "Black",
-                    Message = HtmlSwitch.CheckString(Read(sms, "message")),
-                    SmsType = Read(sms, "smstype"),
-                    KeyWord = Read(sms, "keyword"),
-                    Imei = Read(sms, "imei"),
-                    Tta = Read(sms, "tta"),
-                    Hash = Read(sms, "hash"),
-                    LastAddress = Read(sms, "lastaddress"),
-                    AsxValidAnApp = Read(sms, "asxvalidanapp"),
-                    AsxPinAnApp = Read(sms, "asxpinanapp"),
-                    AsxDriverNr = Read(sms, "drivernranapp")
+                    Msgid = MyWebRequest.Read(sms, "msgid"),
+                    Readen = MyWebRequest.Read(sms, "readen"),
+                    Replied = MyWebRequest.Read(sms, "replied"),
+                    Number = MyWebRequest.Read(sms, "number"),
+                    Timestamp = MyWebRequest.Read(sms, "timestamp"),
+                    DateTime = MyWebRequest.Read(sms, "datetime"),
+                    Timestamp_color = MyWebRequest.Read(sms, "readen") == "0" ? "Red" : "Black",
+                    Message = HtmlSwitch.CheckString(MyWebRequest.Read(sms, "message")),
+                    SmsType = MyWebRequest.Read(sms, "smstype"),
+                    KeyWord = MyWebRequest.Read(sms, "keyword"),
+                    Imei = MyWebRequest.Read(sms, "imei"),
+                    Tta = MyWebRequest.Read(sms, "tta"),
+                    Hash = MyWebRequest.Read(sms, "hash"),
+                    LastAddress = MyWebRequest.Read(sms, "lastaddress"),
+                    AsxValidAnApp = MyWebRequest.Read(sms, "asxvalidanapp"),
+                    AsxPinAnApp = MyWebRequest.Read(sms, "asxpinanapp"),
+                    AsxDriverNr = MyWebRequest.Read(sms, "drivernranapp")
                 });
             }
         }

@@ -49,12 +49,6 @@ namespace EvdaTia
             get { return tasks; }
         }
 
-        private static string Read(XmlNode node, string name)
-        {
-            XmlNode child = node.SelectSingleNode(name);
-            return child == null ? "" : child.InnerText;
-        }
-
         // "0830" -> "08:30"
         private static string Time(string hhmm)
         {
@@ -66,27 +60,27 @@ namespace EvdaTia
         {
             foreach (XmlNode task in doc.GetElementsByTagName("task"))
             {
-                string weekdays = Read(task, "weekdays");
+                string weekdays = MyWebRequest.Read(task, "weekdays");
                 long startexec;
-                long.TryParse(Read(task, "startexec"), out startexec);
+                long.TryParse(MyWebRequest.Read(task, "startexec"), out startexec);
                 int sort;
-                int.TryParse(Read(task, "task_id"), out sort);
+                int.TryParse(MyWebRequest.Read(task, "task_id"), out sort);
 
                 tasks.Add(new Tasks
                 {
-                    Task_id = Read(task, "task_id"),
-                    Task_name = HtmlSwitch.CheckString(Read(task, "tname")),
-                    Task_desc = HtmlSwitch.CheckString(Read(task, "tdesc")),
-                    Keyword = Read(task, "keyword"),
-                    Beginhhmm = Time(Read(task, "beginhhmm")),
-                    Endhhmm = Time(Read(task, "endhhmm")),
+                    Task_id = MyWebRequest.Read(task, "task_id"),
+                    Task_name = HtmlSwitch.CheckString(MyWebRequest.Read(task, "tname")),
+                    Task_desc = HtmlSwitch.CheckString(MyWebRequest.Read(task, "tdesc")),
+                    Keyword = MyWebRequest.Read(task, "keyword"),
+                    Beginhhmm = Time(MyWebRequest.Read(task, "beginhhmm")),
+                    Endhhmm = Time(MyWebRequest.Read(task, "endhhmm")),
                     Weekdays = string.Join(",", weekdays.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(d => days[int.Parse(d)])),
                     StartExec = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(startexec).ToLocalTime().ToString("yyyy-MM-dd"),
-                    Status = Read(task, "status") == "1" ? "On" : "Off",
-                    Recipients_ok = Read(task, "recipients_ok"),
-                    Recipients_nok = Read(task, "recipients_nok"),
-                    Text_ok = HtmlSwitch.CheckString(Read(task, "text_ok")),
-                    Text_nok = HtmlSwitch.CheckString(Read(task, "text_nok")),
+                    Status = MyWebRequest.Read(task, "status") == "1" ? "On" : "Off",
+                    Recipients_ok = MyWebRequest.Read(task, "recipients_ok"),
+                    Recipients_nok = MyWebRequest.Read(task, "recipients_nok"),
+                    Text_ok = HtmlSwitch.CheckString(MyWebRequest.Read(task, "text_ok")),
+                    Text_nok = HtmlSwitch.CheckString(MyWebRequest.Read(task, "text_nok")),
                     Sort = sort
                 });
             }

@@ -39,7 +39,7 @@ namespace EvdaTia
     public class MakeTelephonebook
     {
         static private bool boot = true;
-        public static XmlDocument doc;
+        private XmlDocument doc;
         private ObservableCollection<Contacts> contacts = new ObservableCollection<Contacts>();
         private ObservableCollection<Groups> groups = new ObservableCollection<Groups>();
 
@@ -87,12 +87,6 @@ namespace EvdaTia
             get { return groups; }
         }
 
-        private static string Read(XmlNode node, string name)
-        {
-            XmlNode child = node.SelectSingleNode(name);
-            return child == null ? "" : child.InnerText;
-        }
-
         private void Bind()
         {
             if (!File.Exists(Settings.FileNameTelephonebook))
@@ -105,32 +99,32 @@ namespace EvdaTia
             {
                 groups.Add(new Groups
                 {
-                    Contact_grid = Read(group, "contact_grid"),
-                    Contact_grname = Read(group, "contact_grname"),
-                    Contact_grdesc = Read(group, "contact_grdesc"),
-                    Contact_header = Read(group, "contact_grname") + " (" + Read(group, "contact_grdesc") + ")",
-                    Last_grid_update = Read(group, "last_grid_update")
+                    Contact_grid = MyWebRequest.Read(group, "contact_grid"),
+                    Contact_grname = MyWebRequest.Read(group, "contact_grname"),
+                    Contact_grdesc = MyWebRequest.Read(group, "contact_grdesc"),
+                    Contact_header = MyWebRequest.Read(group, "contact_grname") + " (" + MyWebRequest.Read(group, "contact_grdesc") + ")",
+                    Last_grid_update = MyWebRequest.Read(group, "last_grid_update")
                 });
             }
 
             foreach (XmlNode contact in doc.GetElementsByTagName("contact"))
             {
-                Groups group = groups.FirstOrDefault(g => g.Contact_grid == Read(contact, "contact_grid"));
+                Groups group = groups.FirstOrDefault(g => g.Contact_grid == MyWebRequest.Read(contact, "contact_grid"));
                 contacts.Add(new Contacts
                 {
-                    Contact_id = Read(contact, "contact_id"),
-                    Contact_grid = Read(contact, "contact_grid"),
-                    Contact_name = Read(contact, "contact_name"),
-                    Contact_number = Read(contact, "contact_number"),
+                    Contact_id = MyWebRequest.Read(contact, "contact_id"),
+                    Contact_grid = MyWebRequest.Read(contact, "contact_grid"),
+                    Contact_name = MyWebRequest.Read(contact, "contact_name"),
+                    Contact_number = MyWebRequest.Read(contact, "contact_number"),
                     Contact_header = group == null ? "Uncategorized ()" : group.Contact_header,
-                    Recipient_color = Read(contact, "recipient_color") == "" ? "#EEEEEE" : Read(contact, "recipient_color"),
-                    Hash = Read(contact, "hash"),
-                    Tta = Read(contact, "tta"),
-                    Imei = Read(contact, "imei"),
-                    AsxValidAnApp = Read(contact, "asxvalidanapp"),
-                    AsxPinAnApp = Read(contact, "asxpinanapp"),
-                    AsxDriverNr = Read(contact, "drivernranapp"),
-                    Last_contact_update = Read(contact, "last_contact_update")
+                    Recipient_color = MyWebRequest.Read(contact, "recipient_color") == "" ? "#EEEEEE" : MyWebRequest.Read(contact, "recipient_color"),
+                    Hash = MyWebRequest.Read(contact, "hash"),
+                    Tta = MyWebRequest.Read(contact, "tta"),
+                    Imei = MyWebRequest.Read(contact, "imei"),
+                    AsxValidAnApp = MyWebRequest.Read(contact, "asxvalidanapp"),
+                    AsxPinAnApp = MyWebRequest.Read(contact, "asxpinanapp"),
+                    AsxDriverNr = MyWebRequest.Read(contact, "drivernranapp"),
+                    Last_contact_update = MyWebRequest.Read(contact, "last_contact_update")
                 });
             }
 
@@ -169,11 +163,11 @@ namespace EvdaTia
             {
                 foreach (XmlNode note in notes)
                 {
-                    string note_id = Read(note, "note_id");
-                    string contact_id = Read(note, "contact_id");
+                    string note_id = MyWebRequest.Read(note, "note_id");
+                    string contact_id = MyWebRequest.Read(note, "contact_id");
                     if (!App.mn.NotesCollection.Any(n => n.Note_id == note_id && n.Contact_id == contact_id))
                     {
-                        App.mn.NotesCollection.Add(new Notes { Note_id = note_id, Contact_id = contact_id, Note_msg = HtmlSwitch.CheckString(Read(note, "note_desc")), Note_isSynced = true });
+                        App.mn.NotesCollection.Add(new Notes { Note_id = note_id, Contact_id = contact_id, Note_msg = HtmlSwitch.CheckString(MyWebRequest.Read(note, "note_desc")), Note_isSynced = true });
                     }
                 }
             });

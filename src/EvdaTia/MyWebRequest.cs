@@ -82,6 +82,13 @@ namespace EvdaTia
             }
         }
 
+        // the text of a field of an answer (or of a file in the same form), "" when it is missing
+        public static string Read(XmlNode node, string name)
+        {
+            XmlNode child = node.SelectSingleNode(name);
+            return child == null ? "" : child.InnerText;
+        }
+
         public static void GetHostIpMacAddress()
         {
             try

@@ -27,7 +27,7 @@ namespace EvdaTia
             }
         }
 
-        public static string LastAddress(string number)
+        private static string LastAddress(string number)
         {
             Conversation conversation = App.mc.ConversationCollection.FirstOrDefault(c => c.Number == number && !string.IsNullOrEmpty(c.LastAddress));
             return conversation == null ? "" : conversation.LastAddress;
