@@ -48,7 +48,6 @@ namespace EvdaTia
             mainLogin = null;
 
             mn = new MakeNotes();
-            mf = new MakeFixed(true);
             mis = new MakeInboxSettings(true);
 
             mw = new MainWindow();

@@ -34,7 +34,7 @@ namespace EvdaTia
             if (Settings.AutoSync)
             {
                 syncTimer.Interval = TimeSpan.FromMinutes(Settings.SyncTime);
-                syncTimer.Tick += (s, e) => new Telephonebook_send().Start(false, false);
+                syncTimer.Tick += (s, e) => new Telephonebook_send().Start(false, true);
                 syncTimer.Start();
             }
         }
@@ -55,6 +55,10 @@ namespace EvdaTia
         {
             try
             {
+                if (App.mf == null || !System.IO.File.Exists(Settings.FileNameFixedmsg))
+                {
+                    App.mf = new MakeFixed(false);
+                }
                 cmbFixedMsg.ItemsSource = null;
                 cmbFixedMsg.ItemsSource = App.mf.FixedCollection;
 

@@ -41,7 +41,7 @@ namespace EvdaTia.Classes.Main
             int parts = length == 0 ? 0 : length <= single ? 1 : (length + part - 1) / part;
             int caret = textBox.SelectionStart;
 
-            callback(message, length > 0 && !tooLong, parts + " credits", length + " characters / " + parts + " SMS");
+            callback(message, length > 0, parts + " credits", length + " characters / " + parts + " SMS");
             textBox.SelectionStart = Math.Min(caret, textBox.Text.Length);
         }
 

@@ -280,11 +280,11 @@ namespace EvdaTia
 
         public void ShowIcon(Boolean showZero, Boolean notify)
         {
-            Settings.UnReadSms = CountUnreadSms(false);
-            int unread = Settings.UnReadSms;
-
             try
             {
+                Settings.UnReadSms = CountUnreadSms(false);
+                int unread = Settings.UnReadSms;
+
                 nIcon.Text = "Conversation Client";
                 nIcon.MouseDown += new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
                 nIcon.Visible = true;                                
