@@ -20,9 +20,7 @@ namespace EvdaTia.Tests
             Telephone_sync.AddFixed("1765400005", "On my way.", "EN", "1765400005");
             Telephone_sync.SetAutoResponder(true, "Closed today.");
 
-            // Telephonebook_send's worker (its constructor and Start name the main window)
-            object send = RuntimeHelpers.GetUninitializedObject(typeof(Telephonebook_send));
-            typeof(Telephonebook_send).GetMethod("GetAttribs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(send, null);
+            SyncToServer();
 
             Assert.Equal(0, Telephone_sync.SyncerCount);
             System.IO.File.Delete(Settings.FileNameTelephonebook);
@@ -34,6 +32,26 @@ namespace EvdaTia.Tests
             System.IO.File.Delete(Settings.FileNameFixedmsg);
             Assert.Equal("On my way.", new MakeFixed(true).FixedCollection.Last().Fixed_msg);
             Assert.True(new MakeInboxSettings(true).InboxSettings.IsAutoRespond);
+        }
+
+        [Fact]
+        public void GroupEditBesideAQueuedNewContactReachesTheGateway()
+        {
+            new MakeTelephonebook(true);
+            Telephone_sync.Add("Lien Goossens", "32476000002", "2", "1765400001", "1765400001", "Office", "Head office staff", "#FF00FF00", "", "", "");
+            Telephone_sync.EditGroup("2", "Office team", "Head office and reception");
+            SyncToServer();
+
+            System.IO.File.Delete(Settings.FileNameTelephonebook);
+            MakeTelephonebook phonebook = new MakeTelephonebook(true);
+            Assert.Equal("Office team (Head office and reception)", phonebook.ContactsCollection.Single(c => c.Contact_name == "Lien Goossens").Contact_header);
+        }
+
+        // Telephonebook_send's worker (its constructor and Start name the main window)
+        private static void SyncToServer()
+        {
+            object send = RuntimeHelpers.GetUninitializedObject(typeof(Telephonebook_send));
+            typeof(Telephonebook_send).GetMethod("GetAttribs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(send, null);
         }
     }
 }

@@ -408,7 +408,7 @@ namespace EvdaTia
                             {
                                 Read.SelectSingleNode("contact_grdesc").InnerText = contact_grdesc;
                             }
-                            del = true;
+                            del = del || Read.Attributes[0].InnerText == "add_group";
                         }
                     }
                 }
@@ -429,6 +429,7 @@ namespace EvdaTia
 
                     var id4 = doc.CreateElement("contact_grdesc");
                     id4.InnerText = contact_grdesc;
+                    el.AppendChild(id4);
 
                     var id6 = doc.CreateElement("last_grid_update");
                     id6.InnerText = TimeStamp();

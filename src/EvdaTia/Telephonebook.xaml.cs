@@ -514,7 +514,7 @@ namespace EvdaTia
                                 boolean = true;
                                 App.mt.ContactsCollection[i].Contact_grid = contact_grid;
                                 App.mt.ContactsCollection[i].Contact_header = GetGroupNameDesc();
-                                Telephone_sync.Update(App.mt.ContactsCollection[i].Contact_name, App.mt.ContactsCollection[i].Contact_number, App.mt.ContactsCollection[i].Contact_id, App.mt.ContactsCollection[i].Contact_grid, TimeStamp(), contact_grname, contact_grdesc, colorPicker1.SelectedColor.ToString(),App.mt.ContactsCollection[i].AsxValidAnApp, App.mt.ContactsCollection[i].AsxPinAnApp, App.mt.ContactsCollection[i].AsxDriverNr);
+                                Telephone_sync.Update(App.mt.ContactsCollection[i].Contact_name, App.mt.ContactsCollection[i].Contact_number, App.mt.ContactsCollection[i].Contact_id, App.mt.ContactsCollection[i].Contact_grid, TimeStamp(), contact_grname, contact_grdesc, App.mt.ContactsCollection[i].Recipient_color,App.mt.ContactsCollection[i].AsxValidAnApp, App.mt.ContactsCollection[i].AsxPinAnApp, App.mt.ContactsCollection[i].AsxDriverNr);
                             }
                         }
                         if (boolean)
@@ -845,6 +845,7 @@ namespace EvdaTia
                 {
                     Contact_grid = "0",
                     Contact_grname = "Uncategorized",
+                    Contact_grdesc = "",
                     Last_grid_update = TimeStamp(),
                     Contact_header = "Uncategorized ()"
                 });

@@ -156,6 +156,10 @@ namespace Server
             }
             a.Avatars[hash] = image;
             string number = Digits(f["number"]);
+            if (!a.Contacts.Any(c => c.Number == number))
+            {
+                a.Uploads[number] = hash;
+            }
             foreach (var c in a.Contacts.Where(c => c.Number == number))
             {
                 c.Hash = hash;

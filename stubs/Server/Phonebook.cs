@@ -157,9 +157,13 @@ namespace Server
                     c.Name = name;
                     c.Number = number;
                     c.Color = f["recipient_color"] ?? c.Color;
-                    c.Asxvalidanapp = f["asxvalidanapp"] ?? c.Asxvalidanapp;
-                    c.Asxpinanapp = f["asxpinanapp"] ?? c.Asxpinanapp;
-                    c.Drivernranapp = f["drivernranapp"] ?? c.Drivernranapp;
+                    c.Asxvalidanapp = string.IsNullOrEmpty(f["asxvalidanapp"]) ? c.Asxvalidanapp : f["asxvalidanapp"];
+                    c.Asxpinanapp = string.IsNullOrEmpty(f["asxpinanapp"]) ? c.Asxpinanapp : f["asxpinanapp"];
+                    c.Drivernranapp = string.IsNullOrEmpty(f["drivernranapp"]) ? c.Drivernranapp : f["drivernranapp"];
+                    if (a.Uploads.Remove(number, out string hash))
+                    {
+                        c.Hash = hash;
+                    }
                     c.Updated = Time(f["last_contact_update"], now);
                     return null;
                 }

@@ -134,6 +134,8 @@ namespace Server
         public List<Message> Messages = new List<Message>();
         public Dictionary<string, string> Tracking = new Dictionary<string, string>();
         public Dictionary<string, byte[]> Avatars = new Dictionary<string, byte[]>();
+        // number -> hash of an avatar uploaded before a contact had that number
+        public Dictionary<string, string> Uploads = new Dictionary<string, string>();
         public long PhonebookChanged;
         public long FixedChanged;
 
