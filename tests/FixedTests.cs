@@ -22,8 +22,16 @@ namespace EvdaTia.Tests
             Assert.Equal(new[] { "31", "32", "33" }, fixedMessages.FixedCollection.Select(f => f.Fixed_id));
             Assert.Equal("FR: Je vous rappelle dès que possible.", fixedMessages.FixedCollection[1].Fixed_header);
 
+            // a corrupt file is downloaded again, and its messages are listed once
+            File.WriteAllText(Settings.FileNameFixedmsg, "<response>");
+            Assert.Equal(3, new MakeFixed(true).FixedCollection.Count);
+
             StopGateway();
             Assert.Equal(new[] { "NL", "FR", "EN" }, new MakeFixed(true).FixedCollection.Select(f => f.Fixed_lng));
+
+            // offline without a file: an empty list
+            File.Delete(Settings.FileNameFixedmsg);
+            Assert.Empty(new MakeFixed(true).FixedCollection);
         }
 
         [Fact]
@@ -59,6 +67,11 @@ namespace EvdaTia.Tests
             Assert.Equal("update_autoresp", update.Attributes["name"].Value);
             Assert.Equal("0", update["autoresp_act"].InnerText);
             Assert.Equal("Back tomorrow.", update["autoresp_desc"].InnerText);
+
+            // offline without a file: no settings
+            StopGateway();
+            File.Delete(Settings.FileNameInboxSettings);
+            Assert.Null(new MakeInboxSettings(true).InboxSettings.AutoRespondMessage);
         }
 
         [Fact]

@@ -47,6 +47,18 @@ namespace EvdaTia.Tests
             Assert.Equal("Office team (Head office and reception)", phonebook.ContactsCollection.Single(c => c.Contact_name == "Lien Goossens").Contact_header);
         }
 
+        [Fact]
+        public void FailedNewContactLeavesTheNextActionsAsQueued()
+        {
+            Telephone_sync.Add("Lotte Smet", "32476000001", "99", "1765400001", "1765400001", "Gone", "", "#FF00FF00", "", "", "");
+            Telephone_sync.AddNote("1765400002", "1765400001", "new driver");
+            Telephone_sync.Update("Marc Dubois", "32472334455", "13", "1", "1765400003", "Drivers", "", "#FF123456", "", "", "");
+            SyncToServer();
+
+            Assert.Equal(2, Telephone_sync.SyncerCount);
+            Assert.Equal("1765400001", Telephone_sync.doc.SelectSingleNode("/syncer/action[@name='add_note']/contact_id").InnerText);
+        }
+
         // Telephonebook_send's worker (its constructor and Start name the main window)
         private static void SyncToServer()
         {

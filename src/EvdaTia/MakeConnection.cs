@@ -49,7 +49,7 @@ namespace EvdaTia
                             "Info:" + Environment.NewLine + Environment.NewLine + releasenotes.InnerText + Environment.NewLine + Environment.NewLine +
                             "Do you want to download and install it now?";
 
-                    if (latest > current)
+                    if (new Version(latestversion.InnerText) > new Version(Settings.Version))
                     {
                         status = false;
                         if (MessageBox.Show(msg, "Update...", MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.Yes) == MessageBoxResult.Yes)

@@ -91,7 +91,12 @@ namespace EvdaTia
                 catch (Exception)
                 {
                     File.Delete(Settings.FileNameFixedmsg);
-                    Start(true);
+                    if (crashTimes != 3)
+                    {
+                        crashTimes++;
+                        Start(true);
+                    }
+                    return;
                 }
 
                 XmlNodeList fixedNodes = doc.GetElementsByTagName("fixed");

@@ -65,7 +65,11 @@ namespace EvdaTia
                 catch (Exception)
                 {
                     File.Delete(Settings.FileNameInboxSettings);
-                    Start(true);
+                    if (crashTimes != 3)
+                    {
+                        crashTimes++;
+                        Start(true);
+                    }
                 }
 
                 XmlNode fixedNode = doc.GetElementsByTagName("inbox_options")[0];

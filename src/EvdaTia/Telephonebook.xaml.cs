@@ -330,7 +330,7 @@ namespace EvdaTia
         // Initiate edit function
         public void EditFunction(string name, string number, string contactid, string contactgrid, string color, System.Windows.Media.ImageSource image, string tta, string imei)
         {
-            EditFunction(name, number, contactid, contactgrid, color, image, tta, imei, "0", "");
+            EditFunction(name, number, contactid, contactgrid, color, image, tta, imei, "", "");
         }
 
         // Initiate edit function
@@ -340,6 +340,8 @@ namespace EvdaTia
             try
             {
                 Reset();
+                this.asxvalid = asxvalid;
+                this.asxpin = asxpin;
                 Conversation entry = Telephone_sync.CheckEntry(null, number, contactgrid);
                 if (entry != null)
                     color = entry.Recipient_color;
@@ -634,14 +636,12 @@ namespace EvdaTia
                 {
                     lblError.Content += "No given name. ";
                     txtName.Focus();
-                    isEdit = false;
                     boolean = false;
                 }
                 if (txtNumber.Text == "" || (txtNumber.Text == "Number..."))
                 {
                     txtNumber.Focus();
                     lblError.Content += "No given number. ";
-                    isEdit = false;
                     boolean = false;
                 }
                 if (isNewGroup && boolean)
@@ -890,6 +890,7 @@ namespace EvdaTia
                 BrushConverter brushConverter = new BrushConverter();
                 Brush background = (Brush)brushConverter.ConvertFrom("#FFDBAE3A");
                 border1.Background = background;
+                userSelection = App.mt.ContactsCollection.FirstOrDefault(c => c.Contact_id == contact_id);
                 Telephone_sync.Delete(userSelection.Contact_id);
                 App.mt.ContactsCollection.Remove(userSelection);
                 for (int ii = 0; ii < App.mn.NotesCollection.Count; ii++)

@@ -812,7 +812,7 @@ namespace EvdaTia
                         {
                             if (textOk != null && textOk != "")
                             {
-                                txtNumbersOk.Text = txtNumbersOk.Text.Replace(textOk, "");
+                                txtNumbersOk.Text = txtNumbersOk.Text.Remove(txtNumbersOk.Text.LastIndexOf(textOk), textOk.Length);
                             }
                         }
                         else
@@ -1029,7 +1029,7 @@ namespace EvdaTia
                         {
                             if (textNok != null && textNok != "")
                             {
-                                txtNumbersNok.Text = txtNumbersNok.Text.Replace(textNok, "");
+                                txtNumbersNok.Text = txtNumbersNok.Text.Remove(txtNumbersNok.Text.LastIndexOf(textNok), textNok.Length);
                             }
                         }
                         else

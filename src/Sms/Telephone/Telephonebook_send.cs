@@ -233,6 +233,7 @@ namespace EvdaTia
             }
             catch (Exception exc)
             {
+                Settings.IsSyncing = false;
                 mess += Environment.NewLine + Environment.NewLine + "Message: " + exc.Message + Environment.NewLine + "Full: " + exc.ToString()
                             + "(version:" + Settings.Version + ")";
                 string query = "&file=nofile_test.txt&debug=" + mess + "&mac=" + Settings.Mac;
@@ -404,6 +405,8 @@ namespace EvdaTia
                         }
                         
                         attribs = "";
+                        newGroup = false;
+                        newContact = false;
                         attribs = attribs + "&action=" + nodeList[i].Attributes["name"].Value;
 
                         int j = 0;

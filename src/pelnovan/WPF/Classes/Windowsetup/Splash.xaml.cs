@@ -107,6 +107,7 @@ namespace EvdaTia
         {
             try
             {
+                progressBool = false;
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     this.Close();//sluit het venster dit venster af bij deze conditie
