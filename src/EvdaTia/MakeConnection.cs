@@ -21,35 +21,14 @@ namespace EvdaTia
                 XmlNode downloadurl = webrequest.SelectSingleNode("response/cc/downloadurl");
                 if (latestversion != null && releasenotes != null && downloadurl != null)
                 {
-                    int latest = int.Parse(latestversion.InnerText.Replace(".", ""));
-                    int current = int.Parse(Settings.Version.Replace(".", ""));
-
-                    if (latest.ToString().Length > current.ToString().Length)
-                    {
-                        int temp = latest.ToString().Length - current.ToString().Length;
-                        string addToCurrent = "";
-                        for (int i = 0; i < temp; i++)
-                        {
-                            addToCurrent += "0";
-                        }
-                        current = int.Parse(current.ToString() + addToCurrent);
-                    }
-                    else if (current.ToString().Length > latest.ToString().Length)
-                    {
-                        int temp = current.ToString().Length - latest.ToString().Length;
-                        string addToLatest = "";
-                        for (int i = 0; i < temp; i++)
-                        {
-                            addToLatest += "0";
-                        }
-                        latest = int.Parse(latest.ToString() + addToLatest);
-                    }
+                    Version latest = new Version(latestversion.InnerText);
+                    Version current = new Version(Settings.Version);
 
                     string msg = "There is an update available (version " + latestversion.InnerText + ")." + Environment.NewLine +
                             "Info:" + Environment.NewLine + Environment.NewLine + releasenotes.InnerText + Environment.NewLine + Environment.NewLine +
                             "Do you want to download and install it now?";
 
-                    if (new Version(latestversion.InnerText) > new Version(Settings.Version))
+                    if (latest > current)
                     {
                         status = false;
                         if (MessageBox.Show(msg, "Update...", MessageBoxButton.YesNo, MessageBoxImage.Asterisk, MessageBoxResult.Yes) == MessageBoxResult.Yes)
