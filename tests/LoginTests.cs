@@ -38,7 +38,7 @@ namespace EvdaTia.Tests
             Settings.Origin = "0470112233";
             Settings.AutoSync = true;
             Settings.SyncTime = 30;
-            Settings.Slider = 300;
+            Settings.RefreshTime = 300;
             new XmlSaveLogin().Write();
             Settings.reset();
 
@@ -49,7 +49,7 @@ namespace EvdaTia.Tests
             Assert.Equal("0470112233", Settings.Origin);
             Assert.True(Settings.AutoSync);
             Assert.Equal(30, Settings.SyncTime);
-            Assert.Equal(300, Settings.Slider);
+            Assert.Equal(300, Settings.RefreshTime);
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace EvdaTia
             Sorting();
             fillComboboxes();
 
-            refreshTimer.Interval = TimeSpan.FromSeconds(Settings.Slider);
+            refreshTimer.Interval = TimeSpan.FromSeconds(Settings.RefreshTime);
             refreshTimer.Tick += (s, e) => Refresh(true);
             refreshTimer.Start();
 

@@ -52,7 +52,7 @@ namespace EvdaTia
 
                 if (Settings.DevelopMode)
                 {
-                    Settings.SliderMin = 15;
+                    Settings.RefreshTimeMin = 15;
                     settings.chkSyncer.IsChecked = false;
                     settings.chkReport.IsChecked = false;
                     MessageBox.Show("Debug mode on.");
@@ -92,7 +92,7 @@ namespace EvdaTia
                 {
                     MessageBox.Show("Debug mode on.");
                     Settings.DevelopMode = true;
-                    Settings.SliderMin = 15;
+                    Settings.RefreshTimeMin = 15;
                     settings.chkSyncer.IsChecked = true;
                     settings.txtRefresh.Text = "15";
                     settings.chkReport.IsChecked = false;

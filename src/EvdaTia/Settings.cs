@@ -22,9 +22,9 @@ namespace EvdaTia
         public static int SyncTime = 15;
         public static int SyncTimeMin = 5;
         public static int SyncTimeMax = 240;
-        public static int Slider = 120;
-        public static int SliderMin = 60;
-        public static int SliderMax = 3600;
+        public static int RefreshTime = 120;
+        public static int RefreshTimeMin = 60;
+        public static int RefreshTimeMax = 3600;
         public static bool NotifyOnRefresh;
         public static bool BugReport = true;
         public static bool MinimizeToTray = true;
@@ -78,7 +78,7 @@ namespace EvdaTia
             Proxy = false;
             AutoSync = false;
             SyncTime = 15;
-            Slider = 120;
+            RefreshTime = 120;
             NotifyOnRefresh = false;
             BugReport = true;
             MinimizeToTray = true;

@@ -25,7 +25,7 @@ namespace EvdaTia
                 writer.WriteElementString("proxy", Settings.Proxy.ToString());
                 writer.WriteElementString("autosync", Settings.AutoSync.ToString());
                 writer.WriteElementString("synctime", Settings.SyncTime.ToString());
-                writer.WriteElementString("refresh", Settings.Slider.ToString());
+                writer.WriteElementString("refresh", Settings.RefreshTime.ToString());
                 writer.WriteElementString("notifyonrefresh", Settings.NotifyOnRefresh.ToString());
                 writer.WriteElementString("bugreport", Settings.BugReport.ToString());
                 writer.WriteElementString("minimizetotray", Settings.MinimizeToTray.ToString());
@@ -58,7 +58,7 @@ namespace EvdaTia
                     Settings.Proxy = bool.Parse(login["proxy"].InnerText);
                     Settings.AutoSync = bool.Parse(login["autosync"].InnerText);
                     Settings.SyncTime = int.Parse(login["synctime"].InnerText);
-                    Settings.Slider = int.Parse(login["refresh"].InnerText);
+                    Settings.RefreshTime = int.Parse(login["refresh"].InnerText);
                     Settings.NotifyOnRefresh = bool.Parse(login["notifyonrefresh"].InnerText);
                     Settings.BugReport = bool.Parse(login["bugreport"].InnerText);
                     Settings.MinimizeToTray = bool.Parse(login["minimizetotray"].InnerText);

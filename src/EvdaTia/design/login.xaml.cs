@@ -68,7 +68,7 @@ namespace EvdaTia
                     Settings.Proxy = (bool)MainLogin.settings.chkProxy.IsChecked;
                     Settings.AutoSync = (bool)MainLogin.settings.chkSyncer.IsChecked;
                     Settings.SyncTime = int.Parse(MainLogin.settings.txtSyncTime.Text);
-                    Settings.Slider = int.Parse(MainLogin.settings.txtRefresh.Text);
+                    Settings.RefreshTime = int.Parse(MainLogin.settings.txtRefresh.Text);
                     Settings.NotifyOnRefresh = (bool)MainLogin.settings.chkNotifyRefresh.IsChecked;
                     Settings.BugReport = (bool)MainLogin.settings.chkReport.IsChecked;
                     Settings.MinimizeToTray = (bool)MainLogin.settings.chkMinimizeToTray.IsChecked;
@@ -115,7 +115,7 @@ namespace EvdaTia
                 if (!int.TryParse(MainLogin.settings.txtRefresh.Text, out int number)) { lblError.Content = "No valid refresh time. Standard: 120"; MainLogin.settings.txtRefresh.Text = ""; validate = false; }
                 else
                 {
-                    if (number > Settings.SliderMax || number < Settings.SliderMin) { lblError.Content = "Refresh time must be between " + Settings.SliderMin + " and " + Settings.SliderMax + " seconds."; MainLogin.settings.txtRefresh.Text = ""; validate = false; }
+                    if (number > Settings.RefreshTimeMax || number < Settings.RefreshTimeMin) { lblError.Content = "Refresh time must be between " + Settings.RefreshTimeMin + " and " + Settings.RefreshTimeMax + " seconds."; MainLogin.settings.txtRefresh.Text = ""; validate = false; }
                 }
             }
             catch (Exception ex) { Logging.Log("Login chechrefreshtime", ex); }

@@ -12,7 +12,7 @@ namespace EvdaTia
 
             txtOriginator.Text = Settings.Origin;
             txtCountryCode.Text = Settings.CountryCode;
-            txtRefresh.Text = Settings.Slider.ToString();
+            txtRefresh.Text = Settings.RefreshTime.ToString();
             chkSyncer.IsChecked = Settings.AutoSync;
             chkProxy.IsChecked = Settings.Proxy;
             chkReport.IsChecked = Settings.BugReport;
