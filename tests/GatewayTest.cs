@@ -23,8 +23,8 @@ namespace EvdaTia.Tests
             Settings.Login = "demo";
             Settings.Pass = "demo123";
             Settings.CountryCode = "32";
-            Settings.Map = Path.Combine(Path.GetTempPath(), "evdatia-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Settings.Map);
+            Settings.Folder = Path.Combine(Path.GetTempPath(), "evdatia-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(Settings.Folder);
             Telephone_sync.Start();
         }
 
@@ -37,7 +37,7 @@ namespace EvdaTia.Tests
         public void Dispose()
         {
             gateway.StopAsync().GetAwaiter().GetResult();
-            Directory.Delete(Settings.Map, true);
+            Directory.Delete(Settings.Folder, true);
         }
     }
 }

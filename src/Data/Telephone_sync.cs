@@ -44,9 +44,9 @@ namespace EvdaTia
         {
             try
             {
-                if (!Directory.Exists(Settings.Map))
+                if (!Directory.Exists(Settings.Folder))
                 {
-                    Directory.CreateDirectory(Settings.Map);
+                    Directory.CreateDirectory(Settings.Folder);
                 }
 
                 var xWrite = new XmlTextWriter(Settings.FileNameSyncer, Encoding.UTF8) { Formatting = System.Xml.Formatting.Indented, Indentation = 2 };

@@ -127,7 +127,7 @@ namespace EvdaTia
                     using (var MemoryStream = new MemoryStream())
                     {
                         image.Save(MemoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        image.Save(Settings.MapImages + hash, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        image.Save(Settings.FolderImages + hash, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                         MemoryStream.Seek(0, SeekOrigin.Begin);
                         mainImage.StreamSource = MemoryStream;

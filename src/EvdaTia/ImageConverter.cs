@@ -34,13 +34,13 @@ namespace EvdaTia
 
             try
             {
-                if (!Directory.Exists(Settings.MapImages))
+                if (!Directory.Exists(Settings.FolderImages))
                 {
-                    Directory.CreateDirectory(Settings.MapImages);
+                    Directory.CreateDirectory(Settings.FolderImages);
                 }
                 else
                 {
-                    string[] files = Directory.GetFiles(Settings.MapImages);
+                    string[] files = Directory.GetFiles(Settings.FolderImages);
                     foreach (string file in files)
                     {
                         if (file.Contains(hash))
@@ -108,7 +108,7 @@ namespace EvdaTia
                         return null;
                     }
                     
-                    image.Save(Settings.MapImages + originalHash, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    image.Save(Settings.FolderImages + originalHash, System.Drawing.Imaging.ImageFormat.Jpeg);
                     newImage = ConvertStreamToImage(image);
                 }
             }
@@ -157,9 +157,9 @@ namespace EvdaTia
         {
             try
             {
-                if (Directory.Exists(Settings.MapImages))
+                if (Directory.Exists(Settings.FolderImages))
                 {
-                    string[] files = Directory.GetFiles(Settings.MapImages);
+                    string[] files = Directory.GetFiles(Settings.FolderImages);
                     foreach (var file in files)
                     {
                         if (!file.Contains(Settings.NameStandardAvatar) &&

@@ -36,7 +36,7 @@ namespace EvdaTia
                     doc = request.GetDoc;
                                             
                     if(Settings.DevelopMode && doc != null)
-                    doc.Save(Settings.Map + "outbox.xml");
+                    doc.Save(Settings.Folder + "outbox.xml");
                 }
 
                 Bind();

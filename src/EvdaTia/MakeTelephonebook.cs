@@ -69,9 +69,9 @@ namespace EvdaTia
 
             if (resultcode != null && resultcode.InnerText == "10")
             {
-                if (!Directory.Exists(Settings.Map))
+                if (!Directory.Exists(Settings.Folder))
                 {
-                    Directory.CreateDirectory(Settings.Map);
+                    Directory.CreateDirectory(Settings.Folder);
                 }
                 request.GetDoc.Save(Settings.FileNameTelephonebook);
             }

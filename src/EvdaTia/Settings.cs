@@ -45,13 +45,13 @@ namespace EvdaTia
         public static string NameStandardAvatar = "standard_avatar";
 
         // local files
-        public static string Map = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Qualarix", "ConversationClient") + Path.DirectorySeparatorChar;
-        public static string MapImages { get { return Map + "images" + Path.DirectorySeparatorChar; } }
-        public static string FileNameLogin { get { return Map + "login.xml"; } }
-        public static string FileNameTelephonebook { get { return Map + "telephonebook.xml"; } }
-        public static string FileNameFixedmsg { get { return Map + "fixedmsg.xml"; } }
-        public static string FileNameSyncer { get { return Map + "syncer.xml"; } }
-        public static string FileNameInboxSettings { get { return Map + "inboxsettings.xml"; } }
+        public static string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Qualarix", "ConversationClient") + Path.DirectorySeparatorChar;
+        public static string FolderImages { get { return Folder + "images" + Path.DirectorySeparatorChar; } }
+        public static string FileNameLogin { get { return Folder + "login.xml"; } }
+        public static string FileNameTelephonebook { get { return Folder + "telephonebook.xml"; } }
+        public static string FileNameFixedmsg { get { return Folder + "fixedmsg.xml"; } }
+        public static string FileNameSyncer { get { return Folder + "syncer.xml"; } }
+        public static string FileNameInboxSettings { get { return Folder + "inboxsettings.xml"; } }
 
         // the gateway: every address is built from the base address in App.config
         public static string BaseAddress = ConfigurationManager.AppSettings["BaseAddress"];

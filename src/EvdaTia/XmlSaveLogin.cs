@@ -10,9 +10,9 @@ namespace EvdaTia
         {
             try
             {
-                if (!Directory.Exists(Settings.Map))
+                if (!Directory.Exists(Settings.Folder))
                 {
-                    Directory.CreateDirectory(Settings.Map);
+                    Directory.CreateDirectory(Settings.Folder);
                 }
 
                 XmlWriter writer = XmlWriter.Create(Settings.FileNameLogin);

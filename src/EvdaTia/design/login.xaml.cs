@@ -162,11 +162,11 @@ namespace EvdaTia
                 txtLogin.IsEnabled = true;
                 txtPassword.IsEnabled = true;
 
-                if (Directory.Exists(Settings.Map))
+                if (Directory.Exists(Settings.Folder))
                 {
-                    DirectoryInfo map = new DirectoryInfo(Settings.Map);
-                    foreach (FileInfo file in map.GetFiles()) { file.Delete(); }
-                    foreach (DirectoryInfo subDirectory in map.GetDirectories()) { subDirectory.Delete(true); }
+                    DirectoryInfo folder = new DirectoryInfo(Settings.Folder);
+                    foreach (FileInfo file in folder.GetFiles()) { file.Delete(); }
+                    foreach (DirectoryInfo subDirectory in folder.GetDirectories()) { subDirectory.Delete(true); }
                 }
                 Settings.reset();
                 App.Reset();

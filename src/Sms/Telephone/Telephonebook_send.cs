@@ -104,7 +104,7 @@ namespace EvdaTia
                     if (Settings.DevelopMode)
                     {
                         mess += " 3";
-                        docTime.Save(Settings.Map + "outputtele.xml");
+                        docTime.Save(Settings.Folder + "outputtele.xml");
                     }
                     mess += " 4";
                     if (resultNode1 != null && resultNode1.InnerText == "10")
@@ -155,7 +155,7 @@ namespace EvdaTia
                                 if (Settings.DevelopMode)
                                 {
                                     mess += " 19";
-                                    docTime.Save(Settings.Map + "outputfixed.xml");
+                                    docTime.Save(Settings.Folder + "outputfixed.xml");
                                     mess += " 20";
                                 }
                                 mess += " 21";
