@@ -147,10 +147,10 @@ namespace EvdaTia
 
             return mainImage;
         }
-        private static Stream ToStream(Image image, ImageFormat formaw)
+        private static Stream ToStream(Image image, ImageFormat format)
         {
             var stream = new System.IO.MemoryStream();
-            image.Save(stream, formaw);
+            image.Save(stream, format);
             stream.Position = 0;
             return stream;
         }

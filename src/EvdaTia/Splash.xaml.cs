@@ -70,27 +70,27 @@ namespace EvdaTia
                     MyWorker.RunWorkerCompleted += MyWorker_RunWorkerCompleted;
                     MyWorker.RunWorkerAsync();
 
-                    string tarType = "Initializing";
+                    string loadingText = "Initializing";
                     if (App.isFirstTime)
                     {
-                        tarType += " for the first time";
+                        loadingText += " for the first time";
                     }
-                    this.Dispatcher.Invoke(showDelegate, new object[] { tarType + "..." });
+                    this.Dispatcher.Invoke(showDelegate, new object[] { loadingText + "..." });
                     this.Dispatcher.Invoke(hideDelegate);
                     Thread.Sleep(500);
                     while (progressBool)
                     {
                         Thread.Sleep(1000);
-                        this.Dispatcher.Invoke(showDelegate, new object[] { tarType });
+                        this.Dispatcher.Invoke(showDelegate, new object[] { loadingText });
                         this.Dispatcher.Invoke(hideDelegate);
                         Thread.Sleep(1000);
-                        this.Dispatcher.Invoke(showDelegate, new object[] { tarType + "." });
+                        this.Dispatcher.Invoke(showDelegate, new object[] { loadingText + "." });
                         this.Dispatcher.Invoke(hideDelegate);
                         Thread.Sleep(1000);
-                        this.Dispatcher.Invoke(showDelegate, new object[] { tarType + ".." });
+                        this.Dispatcher.Invoke(showDelegate, new object[] { loadingText + ".." });
                         this.Dispatcher.Invoke(hideDelegate);
                         Thread.Sleep(1000);
-                        this.Dispatcher.Invoke(showDelegate, new object[] { tarType + "..." });
+                        this.Dispatcher.Invoke(showDelegate, new object[] { loadingText + "..." });
                         this.Dispatcher.Invoke(hideDelegate);
                         Thread.Sleep(500);
                     }

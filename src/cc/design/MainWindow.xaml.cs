@@ -79,7 +79,7 @@ namespace EvdaTia
                 time.Elapsed += (s, e) => { CallMeBack(); };
                 time.Start();
                 CheckSyncer(Telephone_sync.SyncerCount);
-                this.StateChanged += new EventHandler(Window1_StateChanged);
+                this.StateChanged += new EventHandler(MainWindow_StateChanged);
 
                 this.Focus();                
             }
@@ -126,7 +126,7 @@ namespace EvdaTia
             }
         }
 
-        void Window1_StateChanged(object sender, EventArgs e)
+        void MainWindow_StateChanged(object sender, EventArgs e)
         {
             switch (WindowState)
             {
@@ -568,8 +568,8 @@ namespace EvdaTia
 
         private void update_Click(object sender, RoutedEventArgs e)
         {
-            Update level = new Update(false);
-            level.Latest();
+            Update update = new Update(false);
+            update.Latest();
         }
 
         private void website_Click(object sender, RoutedEventArgs e)
