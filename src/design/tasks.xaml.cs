@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -57,9 +56,6 @@ namespace EvdaTia
         {
             try
             {
-                int entryIndex = this.dataGrid1.SelectedIndex; 
-                Tasks selectedEntry = (Tasks)dataGrid1.SelectedValue; 
-
                 dataGrid1.ItemsSource = null;
                 mt = new MakeTasks();
 
@@ -268,7 +264,6 @@ namespace EvdaTia
                 if (e.Key != Key.Tab)
                 {
                     bool number = false;
-                    Regex regex = new Regex("[0-9]");
                     if (e.Key == Key.Back || e.Key == Key.Delete)
                     {
                         e.Handled = true;
@@ -312,7 +307,6 @@ namespace EvdaTia
                 if (e.Key != Key.Tab)
                 {
                     bool number = false;
-                    Regex regex = new Regex("[0-9]");
                     if (e.Key == Key.Back || e.Key == Key.Delete)
                     {
                         e.Handled = true;
@@ -1277,7 +1271,6 @@ namespace EvdaTia
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var selection = this.dataGrid1.SelectedIndex; 
         }
 
 

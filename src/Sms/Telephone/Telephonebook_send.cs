@@ -237,7 +237,7 @@ namespace EvdaTia
                 mess += Environment.NewLine + Environment.NewLine + "Message: " + exc.Message + Environment.NewLine + "Full: " + exc.ToString()
                             + "(version:" + Settings.Version + ")";
                 string query = "&file=nofile_test.txt&debug=" + mess + "&mac=" + Settings.Mac;
-                MyWebRequest x = new MyWebRequest(false, false, false, Settings.Debug, query + "&mode=CONV");
+                new MyWebRequest(false, false, false, Settings.Debug, query + "&mode=CONV");
             }
             return false;
         }

@@ -10,7 +10,7 @@ namespace EvdaTia
         {
             InitializeComponent();
 
-            this.Title = String.Format("About Qualarix Conversation Client");
+            this.Title = "About Qualarix Conversation Client";
             lblVersion.Content = "Qualarix Conversation Client" + Environment.NewLine + "Version: " + Settings.Version + Environment.NewLine + "Copyright 2020 - ZENNEVEL BV";
         }
 
