@@ -133,9 +133,9 @@ namespace EvdaTia
                     Settings.IsTS = 0;
                 }
              
-                XmlNode dz = doc.SelectSingleNode("response/dtasks");
+                XmlNode dtasks = doc.SelectSingleNode("response/dtasks");
                
-                if (dz != null)
+                if (dtasks != null)
                 {
                     Settings.IsTasks = int.Parse(doc.SelectSingleNode("response/dtasks").InnerText);
                 }
