@@ -1267,12 +1267,5 @@ namespace EvdaTia
             }
         }
         #endregion
-
-
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
-        {
-        }
-
-
     }
 }
