@@ -50,9 +50,10 @@ namespace EvdaTia.Tests
         [Fact]
         public void FailedNewContactLeavesTheNextActionsAsQueued()
         {
-            Telephone_sync.Add("Lotte Smet", "32476000001", "99", "1765400001", "1765400001", "Gone", "", "#FF00FF00", "", "", "");
+            Telephone_sync.Add("Lotte Smet", "32476000001", "99", "1765400001", "1765400001", "Gone", "Old drivers", "#FF00FF00", "", "", "");
             Telephone_sync.AddNote("1765400002", "1765400001", "new driver");
-            Telephone_sync.Update("Marc Dubois", "32472334455", "13", "1", "1765400003", "Drivers", "", "#FF123456", "", "", "");
+            Telephone_sync.Update("Marc Dubois", "32472334455", "13", "1", "1765400003", "Drivers", "Delivery drivers", "#FF123456", "", "", "");
+            Assert.Equal(new[] { "Old drivers", "Delivery drivers" }, Telephone_sync.doc.SelectNodes("/syncer/action/contact_grdesc").Cast<System.Xml.XmlNode>().Select(n => n.InnerText));
             SyncToServer();
 
             Assert.Equal(2, Telephone_sync.SyncerCount);

@@ -191,6 +191,7 @@ namespace EvdaTia
 
                 var id4 = doc.CreateElement("contact_grdesc");
                 id4.InnerText = contact_grdesc;
+                el.AppendChild(id4);
 
                 var ele1 = doc.CreateElement("last_contact_update");
                 ele1.InnerText = last_contact_update;
@@ -292,6 +293,7 @@ namespace EvdaTia
 
                     var id4 = doc.CreateElement("contact_grdesc");
                     id4.InnerText = contact_grdesc;
+                    el.AppendChild(id4);
 
                     var ele1 = doc.CreateElement("last_contact_update");
                     ele1.InnerText = TimeStamp();
