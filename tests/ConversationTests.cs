@@ -37,6 +37,7 @@ namespace EvdaTia.Tests
             Assert.All(conversation.ConversationCollection, c => Assert.Equal("32476998877", c.Number));
             Assert.Equal(new[] { "out", "in" }, conversation.ConversationCollection.Select(c => c.SmsType));
             Assert.Equal("Yes, how can we help?", conversation.ConversationCollection[0].Message);
+            Assert.Equal("Say &quot;hi&quot;", HtmlSwitch.CheckString("Say &amp;quot;hi&amp;quot;"));
             Assert.Equal("1", conversation.ConversationCollection[1].Readen);
             Assert.Equal("1", conversation.ConversationCollection[1].Replied);
         }

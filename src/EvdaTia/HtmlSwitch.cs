@@ -16,17 +16,17 @@ namespace EvdaTia
         {
             myHtml[0, 0] = "<";
             myHtml[0, 1] = ">";
-            myHtml[0, 2] = "&";
+            myHtml[0, 2] = "€";
             myHtml[0, 3] = "'";
             myHtml[0, 4] = "\"";
-            myHtml[0, 5] = "€";
+            myHtml[0, 5] = "&";
 
             myHtml[1, 0] = "&lt;";
             myHtml[1, 1] = "&gt;";
-            myHtml[1, 2] = "&amp;";
+            myHtml[1, 2] = "EUR";
             myHtml[1, 3] = "&apos;";
             myHtml[1, 4] = "&quot;";
-            myHtml[1, 5] = "EUR";
+            myHtml[1, 5] = "&amp;";
 
         }
 
