@@ -90,22 +90,24 @@ namespace EvdaTia
         {
             try
             {
-                var image = Image.FromFile(filename);
-                var destRect = new Rectangle(0, 0, width, height);
-                var destImage = new Bitmap(width, height);
-
-                using (var graphics = Graphics.FromImage(destImage))
+                using (var image = Image.FromFile(filename))
+                using (var destImage = new Bitmap(width, height))
                 {
-                    graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-                    graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-                    graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                    var destRect = new Rectangle(0, 0, width, height);
 
-                    graphics.DrawImage(image, destRect);
-                }
+                    using (var graphics = Graphics.FromImage(destImage))
+                    {
+                        graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+                        graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+                        graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 
-                source = SaveImage(destImage);
+                        graphics.DrawImage(image, destRect);
+                    }
+
+                    source = SaveImage(destImage);
                 
-                return StreamToBase64(ToStream(destImage, ImageFormat.Jpeg));
+                    return StreamToBase64(ToStream(destImage, ImageFormat.Jpeg));
+                }
             }
             catch (Exception ex)
             {
@@ -143,6 +145,7 @@ namespace EvdaTia
             catch (Exception ex)
             {
                 Logging.Log("imageconverter convertstream", ex);
+                mainImage = null;
             }
 
             return mainImage;

@@ -86,7 +86,7 @@ namespace EvdaTia
         private BitmapImage SaveFromInternet(string hash)
         {
             string originalHash = hash;
-            BitmapImage newImage = new BitmapImage();
+            BitmapImage newImage = null;
             try
             {
                 if (hash == Settings.NameStandardAvatar)
@@ -130,8 +130,9 @@ namespace EvdaTia
                     mainImage.BeginInit();
 
                     using (var MemoryStream = new MemoryStream())
+                    using (var bmp = new Bitmap(image)) // dit convert de image naar een bitmap
+                    using (image)
                     {
-                        var bmp = new Bitmap(image); // dit convert de image naar een bitmap
                         bmp.Save(MemoryStream, System.Drawing.Imaging.ImageFormat.Jpeg);
 
                         MemoryStream.Seek(0, SeekOrigin.Begin);
