@@ -135,29 +135,31 @@ namespace EvdaTia
         {
             try
             {
-                XmlWriter writer = XmlWriter.Create(Settings.FileNameFixedmsg);
-                writer.WriteStartDocument();
-                writer.WriteStartElement("response");
-
-                foreach (Fixed fixedTekst in this.FixedCollection)
+                using (XmlWriter writer = XmlWriter.Create(Settings.FileNameFixedmsg))
                 {
-                    writer.WriteStartElement("fixed");
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("response");
 
-                    writer.WriteElementString("fixed_id", fixedTekst.Fixed_id);
-                    writer.WriteElementString("fixed_lng", fixedTekst.Fixed_lng);
-                    writer.WriteElementString("fixed_msg", fixedTekst.Fixed_msg);
-                    writer.WriteElementString("last_fixed_update", fixedTekst.Last_fixed_update);
+                    foreach (Fixed fixedTekst in this.FixedCollection)
+                    {
+                        writer.WriteStartElement("fixed");
+
+                        writer.WriteElementString("fixed_id", fixedTekst.Fixed_id);
+                        writer.WriteElementString("fixed_lng", fixedTekst.Fixed_lng);
+                        writer.WriteElementString("fixed_msg", fixedTekst.Fixed_msg);
+                        writer.WriteElementString("last_fixed_update", fixedTekst.Last_fixed_update);
+                        writer.WriteEndElement();
+                    }
+
+
+                    // response element
                     writer.WriteEndElement();
+
+                    writer.WriteEndDocument();
+                    // end file
+                    writer.Flush();
+                    writer.Close();
                 }
-
-
-                // response element
-                writer.WriteEndElement();
-
-                writer.WriteEndDocument();
-                // end file
-                writer.Flush();
-                writer.Close();
             }
             catch (Exception e)
             {

@@ -103,17 +103,19 @@ namespace EvdaTia
         {
             try
             {
-                XmlWriter writer = XmlWriter.Create(Settings.FileNameInboxSettings);
-                writer.WriteStartDocument();
-                writer.WriteStartElement("response");
-                writer.WriteStartElement("inbox_options");
-                writer.WriteElementString("autoresponse_status", inboxSetting.IsAutoRespond ? "1":"0");
-                writer.WriteElementString("autorespond_message", inboxSetting.AutoRespondMessage);
-                writer.WriteEndElement();
-                writer.WriteEndElement();
-                writer.WriteEndDocument();
-                writer.Flush();
-                writer.Close();
+                using (XmlWriter writer = XmlWriter.Create(Settings.FileNameInboxSettings))
+                {
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("response");
+                    writer.WriteStartElement("inbox_options");
+                    writer.WriteElementString("autoresponse_status", inboxSetting.IsAutoRespond ? "1":"0");
+                    writer.WriteElementString("autorespond_message", inboxSetting.AutoRespondMessage);
+                    writer.WriteEndElement();
+                    writer.WriteEndElement();
+                    writer.WriteEndDocument();
+                    writer.Flush();
+                    writer.Close();
+                }
             }
             catch (Exception e)
             {

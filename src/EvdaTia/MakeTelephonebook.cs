@@ -177,51 +177,53 @@ namespace EvdaTia
         {
             try
             {
-                XmlWriter writer = XmlWriter.Create(Settings.FileNameTelephonebook);
-                writer.WriteStartDocument();
-                writer.WriteStartElement("response");
-
-                foreach (Groups group in groups)
+                using (XmlWriter writer = XmlWriter.Create(Settings.FileNameTelephonebook))
                 {
-                    writer.WriteStartElement("group");
-                    writer.WriteElementString("contact_grid", group.Contact_grid);
-                    writer.WriteElementString("contact_grname", group.Contact_grname);
-                    writer.WriteElementString("contact_grdesc", group.Contact_grdesc);
-                    writer.WriteElementString("last_grid_update", group.Last_grid_update);
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("response");
+
+                    foreach (Groups group in groups)
+                    {
+                        writer.WriteStartElement("group");
+                        writer.WriteElementString("contact_grid", group.Contact_grid);
+                        writer.WriteElementString("contact_grname", group.Contact_grname);
+                        writer.WriteElementString("contact_grdesc", group.Contact_grdesc);
+                        writer.WriteElementString("last_grid_update", group.Last_grid_update);
+                        writer.WriteEndElement();
+                    }
+
+                    foreach (Contacts contact in contacts)
+                    {
+                        writer.WriteStartElement("contact");
+                        writer.WriteElementString("contact_id", contact.Contact_id);
+                        writer.WriteElementString("contact_grid", contact.Contact_grid);
+                        writer.WriteElementString("contact_name", contact.Contact_name);
+                        writer.WriteElementString("contact_number", contact.Contact_number);
+                        writer.WriteElementString("recipient_color", contact.Recipient_color);
+                        writer.WriteElementString("hash", contact.Hash);
+                        writer.WriteElementString("tta", contact.Tta);
+                        writer.WriteElementString("imei", contact.Imei);
+                        writer.WriteElementString("asxvalidanapp", contact.AsxValidAnApp);
+                        writer.WriteElementString("asxpinanapp", contact.AsxPinAnApp);
+                        writer.WriteElementString("drivernranapp", contact.AsxDriverNr);
+                        writer.WriteElementString("last_contact_update", contact.Last_contact_update);
+                        writer.WriteEndElement();
+                    }
+
+                    try
+                    {
+                        WriteNotes(writer);
+                    }
+                    catch (Exception e)
+                    {
+                        Logging.Log("maketelephonebook makexml notes", e);
+                    }
+
                     writer.WriteEndElement();
+                    writer.WriteEndDocument();
+                    writer.Flush();
+                    writer.Close();
                 }
-
-                foreach (Contacts contact in contacts)
-                {
-                    writer.WriteStartElement("contact");
-                    writer.WriteElementString("contact_id", contact.Contact_id);
-                    writer.WriteElementString("contact_grid", contact.Contact_grid);
-                    writer.WriteElementString("contact_name", contact.Contact_name);
-                    writer.WriteElementString("contact_number", contact.Contact_number);
-                    writer.WriteElementString("recipient_color", contact.Recipient_color);
-                    writer.WriteElementString("hash", contact.Hash);
-                    writer.WriteElementString("tta", contact.Tta);
-                    writer.WriteElementString("imei", contact.Imei);
-                    writer.WriteElementString("asxvalidanapp", contact.AsxValidAnApp);
-                    writer.WriteElementString("asxpinanapp", contact.AsxPinAnApp);
-                    writer.WriteElementString("drivernranapp", contact.AsxDriverNr);
-                    writer.WriteElementString("last_contact_update", contact.Last_contact_update);
-                    writer.WriteEndElement();
-                }
-
-                try
-                {
-                    WriteNotes(writer);
-                }
-                catch (Exception e)
-                {
-                    Logging.Log("maketelephonebook makexml notes", e);
-                }
-
-                writer.WriteEndElement();
-                writer.WriteEndDocument();
-                writer.Flush();
-                writer.Close();
             }
             catch (Exception e)
             {

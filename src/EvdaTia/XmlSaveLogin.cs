@@ -15,24 +15,26 @@ namespace EvdaTia
                     Directory.CreateDirectory(Settings.Folder);
                 }
 
-                XmlWriter writer = XmlWriter.Create(Settings.FileNameLogin);
-                writer.WriteStartDocument();
-                writer.WriteStartElement("login");
-                writer.WriteElementString("username", Settings.Login);
-                writer.WriteElementString("password", Settings.Pass);
-                writer.WriteElementString("origin", Settings.Origin);
-                writer.WriteElementString("countrycode", Settings.CountryCode);
-                writer.WriteElementString("proxy", Settings.Proxy.ToString());
-                writer.WriteElementString("autosync", Settings.AutoSync.ToString());
-                writer.WriteElementString("synctime", Settings.SyncTime.ToString());
-                writer.WriteElementString("refresh", Settings.RefreshTime.ToString());
-                writer.WriteElementString("notifyonrefresh", Settings.NotifyOnRefresh.ToString());
-                writer.WriteElementString("bugreport", Settings.BugReport.ToString());
-                writer.WriteElementString("minimizetotray", Settings.MinimizeToTray.ToString());
-                writer.WriteEndElement();
-                writer.WriteEndDocument();
-                writer.Flush();
-                writer.Close();
+                using (XmlWriter writer = XmlWriter.Create(Settings.FileNameLogin))
+                {
+                    writer.WriteStartDocument();
+                    writer.WriteStartElement("login");
+                    writer.WriteElementString("username", Settings.Login);
+                    writer.WriteElementString("password", Settings.Pass);
+                    writer.WriteElementString("origin", Settings.Origin);
+                    writer.WriteElementString("countrycode", Settings.CountryCode);
+                    writer.WriteElementString("proxy", Settings.Proxy.ToString());
+                    writer.WriteElementString("autosync", Settings.AutoSync.ToString());
+                    writer.WriteElementString("synctime", Settings.SyncTime.ToString());
+                    writer.WriteElementString("refresh", Settings.RefreshTime.ToString());
+                    writer.WriteElementString("notifyonrefresh", Settings.NotifyOnRefresh.ToString());
+                    writer.WriteElementString("bugreport", Settings.BugReport.ToString());
+                    writer.WriteElementString("minimizetotray", Settings.MinimizeToTray.ToString());
+                    writer.WriteEndElement();
+                    writer.WriteEndDocument();
+                    writer.Flush();
+                    writer.Close();
+                }
             }
             catch (Exception ex)
             {
