@@ -520,7 +520,7 @@ namespace EvdaTia
         {
             try
             {
-                viewOk = CollectionViewSource.GetDefaultView(App.mt.ContactsCollection);
+                viewOk = new ListCollectionView(App.mt.ContactsCollection);
                 cmbNumbersOk.ItemsSource = null;
                 cmbNumbersOk.ItemsSource = viewOk;
                 cmbNumbersOk.Items.SortDescriptions.Clear();
@@ -532,7 +532,7 @@ namespace EvdaTia
                 cmbGroupOk.Items.SortDescriptions.Add(new SortDescription("Contact_grname", ListSortDirection.Ascending));
 
 
-                viewNok = CollectionViewSource.GetDefaultView(App.mt.ContactsCollection);
+                viewNok = new ListCollectionView(App.mt.ContactsCollection);
                 cmbNumbersNok.ItemsSource = null;
                 cmbNumbersNok.ItemsSource = viewNok;
                 cmbNumbersNok.Items.SortDescriptions.Clear();
@@ -716,7 +716,7 @@ namespace EvdaTia
                 {
 
                     txtTextOk.IsEnabled = false;
-                    viewOk.Filter += delegate(object a)
+                    viewOk.Filter = delegate(object a)
                     {
                         return true;
                     };
@@ -744,7 +744,7 @@ namespace EvdaTia
                         }
 
                         cmbNumbersOk.IsDropDownOpen = true;
-                        viewOk.Filter += delegate(object a)
+                        viewOk.Filter = delegate(object a)
                         {
                             if (((Contacts)a).Contact_name.ToString().ToLower().StartsWith(textOk.ToLower()))
                             {
@@ -772,7 +772,7 @@ namespace EvdaTia
                 Contacts selection = (Contacts)cmbNumbersOk.SelectedItem;
                 if (cmbNumbersOk.SelectedValue != null)
                 {
-                    viewOk.Filter += delegate(object a)
+                    viewOk.Filter = delegate(object a)
                     {
                         return true;
                     };
@@ -929,7 +929,7 @@ namespace EvdaTia
             txtTextOk.Text = "";
             txtNumbersOk.Text = "";
             cmbGroupOk.SelectedIndex = -1;
-            viewOk.Filter += delegate(object a)
+            viewOk.Filter = delegate(object a)
             {
                 return true;
             };
@@ -990,7 +990,7 @@ namespace EvdaTia
                 Contacts selection = (Contacts)cmbNumbersNok.SelectedItem;
                 if (cmbNumbersNok.SelectedValue != null)
                 {
-                    viewNok.Filter += delegate(object a)
+                    viewNok.Filter = delegate(object a)
                     {
                         return true;
                     };
@@ -1081,7 +1081,7 @@ namespace EvdaTia
             txtTextNok.Text = "";
             txtNumbersNok.Text = "";
             cmbGroupNok.SelectedIndex = -1;
-            viewNok.Filter += delegate(object a)
+            viewNok.Filter = delegate(object a)
             {
                 return true;
             };
@@ -1218,7 +1218,7 @@ namespace EvdaTia
                 {
 
                     txtTextNok.IsEnabled = false;
-                    viewNok.Filter += delegate(object a)
+                    viewNok.Filter = delegate(object a)
                     {
                         return true;
                     };
@@ -1246,7 +1246,7 @@ namespace EvdaTia
                         }
 
                         cmbNumbersNok.IsDropDownOpen = true;
-                        viewNok.Filter += delegate(object a)
+                        viewNok.Filter = delegate(object a)
                         {
                             if (((Contacts)a).Contact_name.ToString().ToLower().StartsWith(textNok.ToLower()))
                             {
