@@ -226,12 +226,12 @@ namespace EvdaTia
 
                 AutoSync();
                 App.mt.MakeXml();
-                nIcon.Visible = false;
 
                 ReportBugs();
 
                 if (close)
                 {
+                    nIcon.Visible = false;
                     Environment.Exit(0);
                 }
             }
@@ -286,6 +286,7 @@ namespace EvdaTia
                 int unread = Settings.UnReadSms;
 
                 nIcon.Text = "Conversation Client";
+                nIcon.MouseDown -= new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
                 nIcon.MouseDown += new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
                 nIcon.Visible = true;                                
 
@@ -403,6 +404,7 @@ namespace EvdaTia
                     popupNotifier1.ShowGrip = false;
 
                     popupNotifier1.ShowCloseButton = true;                    
+                    popupNotifier1.Click -= new EventHandler(Open_Click);
                     popupNotifier1.Click += new EventHandler(Open_Click);
 
                     popupNotifier1.Popup();
