@@ -70,7 +70,7 @@ namespace EvdaTia
                 if (!Settings.ConnectionProblem)
                 {
                     Logging.Log("Update.cs update", ex);
-                    status = true;
+                    status = false;
                 }
             }
         }

@@ -56,12 +56,16 @@ namespace EvdaTia
                         BackgroundWorker MyWorker = new BackgroundWorker();
                         MyWorker.DoWork += new DoWorkEventHandler(MyWorker_DoWork);
                         MyWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(MyWorker_RunWorkerCompleted);
-                        MyWorker.RunWorkerAsync();
 
                         if (showDialog)
                         {
+                            MyWorker.RunWorkerAsync();
                             pd = new ProgressDialog("Synchronizing ...");
                             pd.ShowDialog();
+                        }
+                        else
+                        {
+                            GetAttribs();
                         }
 
                         if (result != "")

@@ -522,6 +522,10 @@ namespace EvdaTia
                     {
                         MessageBox.Show("(!) Export failed. Excel not found.");
                     }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("(!) Export failed. " + ex.Message);
+                    }
 
                 }));
             }
