@@ -53,12 +53,11 @@ namespace EvdaTia
                     App.mw.lblResponse.Content = "...";
                     if (Telephone_sync.SyncCount() > 0)
                     {
-                        BackgroundWorker MyWorker = new BackgroundWorker();
-                        MyWorker.DoWork += new DoWorkEventHandler(MyWorker_DoWork);
-                        MyWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(MyWorker_RunWorkerCompleted);
-
                         if (showDialog)
                         {
+                            BackgroundWorker MyWorker = new BackgroundWorker();
+                            MyWorker.DoWork += new DoWorkEventHandler(MyWorker_DoWork);
+                            MyWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(MyWorker_RunWorkerCompleted);
                             MyWorker.RunWorkerAsync();
                             pd = new ProgressDialog("Synchronizing ...");
                             pd.ShowDialog();
